@@ -1,0 +1,9 @@
+namespace Jalraro.Shared.Services;
+
+public interface ILocationService
+{
+    /// <summary>
+    /// Returns a latitude and longitude pair, the form GetCurrentAirQualityPerception takes.
+    /// </summary>
+    Task<(double Lat, double Lon)> GetLocationAsync();
+}
