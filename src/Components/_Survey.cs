@@ -161,7 +161,7 @@ public class _Survey : ComponentBase
                         builder.AddComponentParameter(72, "Row", "true");
                         // Checked state comes from selectedOptions, so ticks survive re-renders
                         // until the selection is cleared.
-                        builder.AddComponentParameter(73, "Checked", IsOptionSelected(option.value.Id));
+                        builder.AddComponentParameter(73, "Value", IsOptionSelected(option.value.Id));
                         builder.AddComponentParameter(74, "ValueChanged", EventCallback.Factory.Create<bool>(this, (bool isChecked) => OnMultipleChoiceChanged(isChecked, option.value)));
                         builder.AddComponentParameter(75, "Label", option.value.Value);
                         builder.AddComponentParameter(76, "Size", Size.Small);

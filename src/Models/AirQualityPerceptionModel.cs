@@ -22,7 +22,7 @@ public class AirQualityPerceptionModel
 
     [Column("location")]
     [JsonConverter(typeof(LocationConverter))]
-    public (double Lat, double Lon) Location { get; set; }
+    public (double Latitude, double Longitude) Location { get; set; }
 
     [Column("insert_time")]
     public DateTime InsertTime { get; set; }

@@ -154,7 +154,7 @@ public class SocialNetwork : ComponentBase
             paper.AddAttribute(6, "ChartType", ChartType.Pie);
             // Data and labels are projected from the same list in the same order, so the slice at
             // index i belongs to label i and legend row i.
-            paper.AddAttribute(7, "InputData", AnswerStatisticsByCategory.Select(c => c.Percentage).ToArray());
+            paper.AddAttribute(7, "InputData", AnswerStatisticsByCategory.Select(c => (double)c.Percentage).ToArray());
             paper.AddAttribute(8, "InputLabels", AnswerStatisticsByCategory.Select(c => c.Category).ToArray());
             paper.AddAttribute(9, "ChartOptions", _options);
             paper.AddAttribute(10, "Width", "150px");

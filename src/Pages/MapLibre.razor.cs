@@ -203,8 +203,8 @@ namespace Jalraro.Shared.Pages
 
                 await _map.AddSource("perceptions", new GeoJSONSource { Data = geoJsonData });
 
-                // Colours come from each feature's "Perception" property. The name is
-                // case-sensitive and must match the API's GeoJSON, with stops for ratings 1 to 6.
+                // Colours come from each feature's "perception" property, the name the API's
+                // GeoJSON writes, with stops for ratings 1 to 6.
                 var circleLayer = new Jalraro.Shared.Models.MapLibre.CircleLayerOptions()
                 {
                     Id = "perceptionsLayer",
@@ -214,7 +214,7 @@ namespace Jalraro.Shared.Pages
                     {
                         CircleColor = new()
                         {
-                            Property = "Perception",
+                            Property = "perception",
                             Stops = [[1, "#00FF00"], [2, "#FFFF00"], [3, "#FFA500"], [4, "#FF0000"], [5, "#800080"], [6, "#800000"]]
                         },
                         CircleRadius = 10

@@ -7,6 +7,7 @@ using MudBlazor;
 namespace Jalraro.Shared.Pages;
 
 [Route("/welcome")]
+[Route("/firstsettings")]
 public class Welcome : ComponentBase
 {
     /// <summary>

@@ -5,5 +5,5 @@ public interface ILocationService
     /// <summary>
     /// Returns a latitude and longitude pair, the form GetCurrentAirQualityPerception takes.
     /// </summary>
-    Task<(double Lat, double Lon)> GetLocationAsync();
+    Task<(double latitude, double longitude)> GetLocationAsync();
 }
