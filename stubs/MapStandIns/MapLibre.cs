@@ -43,8 +43,18 @@ namespace Community.Blazor.MapLibre
             builder.CloseElement();
         }
 
-        protected override Task OnAfterRenderAsync(bool firstRender) =>
-            firstRender ? OnLoad.InvokeAsync(EventArgs.Empty) : Task.CompletedTask;
+        /// <summary>
+        /// Like a real map, which raises load only after fetching its style, OnLoad comes a moment
+        /// after the first render rather than within it.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (firstRender)
+            {
+                await Task.Delay(300);
+                await OnLoad.InvokeAsync(EventArgs.Empty);
+            }
+        }
 
         private IEnumerable<Dot> LayerDots(Layer layer)
         {
