@@ -22,7 +22,7 @@ public class BackendTests : IDisposable
         _api = _context.Services.GetRequiredService<ApiService>();
     }
 
-    public void Dispose() => _context.Dispose();
+    public void Dispose() => _context.DisposeAsync().AsTask().GetAwaiter().GetResult();
 
     private Task Answer(string userId, int questionId, int optionId, int daysAgo = 0) =>
         _api.SaveAnswer(new AnswerModel { UserId = userId, QuestionId = questionId, OptionId = optionId, AnsweredAt = DateTime.Now.AddDays(-daysAgo).AddMinutes(-1) });

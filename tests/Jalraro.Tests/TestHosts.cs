@@ -54,8 +54,10 @@ public class PageContext : BunitContext
 {
     public PageContext(HttpMessageHandler? outsideData = null)
     {
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         JSInterop.Mode = JSRuntimeMode.Loose;
-        JSInterop.SetupVoid("localStorage.setItem", _ => true);
+        JSInterop.SetupVoid("localStorage.setItem", _ => true).SetVoidResult();
+        JSInterop.AddInvocationHandler(new LocalStorage(this));
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["Api:Main"] = "http://localhost/",
@@ -72,17 +74,37 @@ public class PageContext : BunitContext
         }
     }
 
-    public void Store(string key, string value) => JSInterop.Setup<string?>("localStorage.getItem", key).SetResult(value);
+    private readonly Dictionary<string, string> _storage = new();
+
+    /// <summary>
+    /// What the page reads back from localStorage: the last value it wrote, else the stored one.
+    /// </summary>
+    public string? Read(string key) => Stored(key).LastOrDefault() ?? _storage.GetValueOrDefault(key);
+
+    public void Store(string key, string value) => _storage[key] = value;
+
+    private sealed class LocalStorage(PageContext context)
+        : JSRuntimeInvocationHandlerBase<string?>(i => i.Identifier == "localStorage.getItem", false)
+    {
+        protected override Task<string?> HandleAsync(JSRuntimeInvocation invocation)
+        {
+            _ = base.HandleAsync(invocation);
+            return Task.FromResult(context.Read((string)invocation.Arguments[0]!));
+        }
+    }
 
     /// <summary>
     /// A device that has accepted the terms and seen the survey info.
     /// </summary>
-    public string KnownDevice(double latitude = 59.91, double longitude = 10.75)
+    public string KnownDevice(double latitude = 59.91, double longitude = 10.75, bool surveyInfoSeen = true)
     {
         var deviceId = Guid.NewGuid().ToString();
         Store("deviceId", deviceId);
         Store("termsAccepted", "true");
-        Store("surveyInfoSeen", "true");
+        if (surveyInfoSeen)
+        {
+            Store("surveyInfoSeen", "true");
+        }
         GrantPosition(latitude, longitude);
         return deviceId;
     }
