@@ -60,6 +60,9 @@ public class BackendTests : IDisposable
 
         Assert.Equal([1, 2, 3, 4, 5, 6], asked.Order());
         Assert.True((await _api.GetUnansweredSurveyQuestionForToday("en", "carol")).Success);
+        var random = (await _api.GetRandomSurveyQuestion("no")).Data!;
+        Assert.NotEqual("Follow-Up", random.Category);
+        Assert.NotEmpty(random.Options);
         Assert.NotNull((await _api.GetUnansweredSurveyQuestionForToday("en", "dave")).Data);
     }
 

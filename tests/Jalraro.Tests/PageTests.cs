@@ -22,7 +22,17 @@ public class PageTests : IDisposable
         Hosts.ResetData();
     }
 
-    public void Dispose() => _context.DisposeAsync().AsTask().GetAwaiter().GetResult();
+    private readonly System.Globalization.CultureInfo _culture = System.Globalization.CultureInfo.CurrentCulture;
+
+    /// <summary>
+    /// A language pick makes its culture current on this thread, so the next test gets the old one
+    /// back.
+    /// </summary>
+    public void Dispose()
+    {
+        _context.DisposeAsync().AsTask().GetAwaiter().GetResult();
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = _culture;
+    }
 
     private NavigationManager Navigation => _context.Services.GetRequiredService<NavigationManager>();
 
