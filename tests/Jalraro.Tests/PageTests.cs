@@ -101,7 +101,7 @@ public class PageTests : IDisposable
     }
 
     [Fact]
-    public void The_daily_survey_asks_every_input_type_saves_each_answer_and_says_thank_you()
+    public async Task The_daily_survey_asks_every_input_type_saves_each_answer_and_says_thank_you()
     {
         var deviceId = _context.KnownDevice();
         var saved = 0;
@@ -119,7 +119,7 @@ public class PageTests : IDisposable
 
         Assert.Contains("Thank You!", survey.Markup);
         Assert.Contains("Follow-Up", questions);
-        var answered = new Jalraro.Shared.Repository.AnswerRepository(Hosts.Configuration).GetAll().Result.Where(a => a.UserId == deviceId).ToList();
+        var answered = (await new Jalraro.Shared.Repository.AnswerRepository(Hosts.Configuration).GetAll()).Where(a => a.UserId == deviceId).ToList();
         Assert.Equal([1, 2, 3, 4, 5, 6, 7], answered.Select(a => a.QuestionId).Distinct().Order());
         Assert.Equal(3, answered.Count(a => a.QuestionId == 4 && a.Rating == 3));
         Assert.Equal(2, answered.Count(a => a.QuestionId == 3));
