@@ -49,6 +49,10 @@ public class PageTests : IDisposable
 
         welcome.WaitForAssertion(() => Assert.Equal("http://localhost/", Navigation.Uri));
         Assert.Equal("true", _context.Read("termsAccepted"));
+
+        var again = _context.Render<Home>();
+        again.WaitForAssertion(() => Assert.Contains("Oslo", again.Markup));
+        Assert.Equal("http://localhost/", Navigation.Uri);
     }
 
     /// <summary>
