@@ -88,8 +88,9 @@ public class _Yr : ComponentBase
         {
             var weather = await WeatherService.GetWeatherData(Location.Value.latitude, Location.Value.longitude);
             var timeseries = weather?.Properties?.Timeseries ?? [];
-            current = timeseries.FirstOrDefault()?.Data?.Instant?.Details;
-            currentSymbol = timeseries.FirstOrDefault()?.Data?.next_12_hours?.Summary?.symbol_code;
+            var now = timeseries.FirstOrDefault()?.Data;
+            current = now?.Instant?.Details;
+            currentSymbol = now?.next_12_hours?.Summary?.symbol_code;
             nextDays = timeseries
                 .Where(t => t.Time.ToLocalTime().Date > DateTime.Today && t.Data?.Instant?.Details != null)
                 .GroupBy(t => t.Time.ToLocalTime().Date)

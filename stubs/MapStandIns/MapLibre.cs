@@ -14,7 +14,7 @@ namespace Community.Blazor.MapLibre
     public class Map : ComponentBase
     {
         private readonly Dictionary<string, GeoJSONSource> _sources = new();
-        private readonly List<Layer> _layers = new();
+        private readonly List<Dot> _dots = new();
         private LngLat? _center;
         private double? _zoom;
 
@@ -25,7 +25,11 @@ namespace Community.Blazor.MapLibre
         public Task SetCenter(LngLat center) => Change(() => _center = center);
         public Task SetZoom(double zoom) => Change(() => _zoom = zoom);
         public Task AddSource(string id, GeoJSONSource source) => Change(() => _sources[id] = source);
-        public Task AddLayer(Layer layer) => Change(() => _layers.Add(layer));
+        /// <summary>
+        /// The layer's dots are worked out once, from its source as it is now: a layer follows its
+        /// source, as on a real map.
+        /// </summary>
+        public Task AddLayer(Layer layer) => Change(() => _dots.AddRange(LayerDots(layer)));
 
         private Task Change(Action change)
         {
@@ -39,7 +43,7 @@ namespace Community.Blazor.MapLibre
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "id", Options.Container);
             Dots.Render(builder, "maplibre-stand-in", "100%", Height, center.Latitude, center.Longitude,
-                _zoom ?? Options.Zoom, _layers.SelectMany(LayerDots));
+                _zoom ?? Options.Zoom, _dots);
             builder.CloseElement();
         }
 

@@ -2,6 +2,7 @@ using Bunit;
 using Jalraro.Shared.Components;
 using Jalraro.Shared.Models;
 using Jalraro.Shared.Pages;
+using Jalraro.Shared.Repository;
 using Jalraro.Web.Components.Layout;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -16,6 +17,8 @@ namespace Jalraro.Tests;
 public class PageTests : IDisposable
 {
     private readonly PageContext _context = new();
+    private readonly AnswerRepository _answers = new(Hosts.Configuration);
+    private readonly AirQualityPerceptionRepository _perceptions = new(Hosts.Configuration);
 
     public PageTests()
     {
@@ -123,7 +126,7 @@ public class PageTests : IDisposable
 
         Assert.Contains("Thank You!", survey.Markup);
         Assert.Contains("Follow-Up", questions);
-        var answered = (await new Jalraro.Shared.Repository.AnswerRepository(Hosts.Configuration).GetAll()).Where(a => a.UserId == deviceId).ToList();
+        var answered = (await _answers.GetAll()).Where(a => a.UserId == deviceId).ToList();
         Assert.Equal([1, 2, 3, 4, 5, 6, 7], answered.Select(a => a.QuestionId).Distinct().Order());
         Assert.Equal(3, answered.Count(a => a.QuestionId == 4 && a.Rating == 3));
         Assert.Equal(2, answered.Count(a => a.QuestionId == 3));
@@ -150,12 +153,11 @@ public class PageTests : IDisposable
     public async Task The_home_page_shows_the_answers_of_the_last_week_and_the_contribution()
     {
         var deviceId = _context.KnownDevice();
-        var answers = new Jalraro.Shared.Repository.AnswerRepository(Hosts.Configuration);
         foreach (var daysAgo in new[] { 0, 1, 2, 3, 9, 10 })
         {
-            await answers.Add(new AnswerModel { UserId = deviceId, QuestionId = 2, OptionId = 3, AnsweredAt = DateTime.Now.AddDays(-daysAgo).AddMinutes(-1) });
+            await _answers.Add(new AnswerModel { UserId = deviceId, QuestionId = 2, OptionId = 3, AnsweredAt = DateTime.Now.AddDays(-daysAgo).AddMinutes(-1) });
         }
-        await answers.Add(new AnswerModel { UserId = "someone else", QuestionId = 2, OptionId = 3 });
+        await _answers.Add(new AnswerModel { UserId = "someone else", QuestionId = 2, OptionId = 3 });
 
         var home = _context.Render<Home>();
 
@@ -170,10 +172,9 @@ public class PageTests : IDisposable
     {
         _context.KnownDevice();
         _context.Store("language", "Norsk");
-        var answers = new Jalraro.Shared.Repository.AnswerRepository(Hosts.Configuration);
-        await answers.Add(new AnswerModel { UserId = "a", QuestionId = 1, OptionId = 1 });
-        await answers.Add(new AnswerModel { UserId = "b", QuestionId = 1, OptionId = 1 });
-        await answers.Add(new AnswerModel { UserId = "b", QuestionId = 5, OptionId = 16 });
+        await _answers.Add(new AnswerModel { UserId = "a", QuestionId = 1, OptionId = 1 });
+        await _answers.Add(new AnswerModel { UserId = "b", QuestionId = 1, OptionId = 1 });
+        await _answers.Add(new AnswerModel { UserId = "b", QuestionId = 5, OptionId = 16 });
 
         var page = _context.Render<SocialNetwork>();
 
@@ -190,9 +191,8 @@ public class PageTests : IDisposable
     {
         _context.KnownDevice(60.39, 5.32);
         _context.Store("coordinatesLocation", "60.39,5.32");
-        var repository = new Jalraro.Shared.Repository.AirQualityPerceptionRepository(Hosts.Configuration);
-        await repository.AddOrUpdateAirQualityPerception(new() { UserId = "a", Perception = 1, Location = (60.4, 5.3) });
-        await repository.AddOrUpdateAirQualityPerception(new() { UserId = "b", Perception = 6, Location = (60.3, 5.4) });
+        await _perceptions.AddOrUpdateAirQualityPerception(new() { UserId = "a", Perception = 1, Location = (60.4, 5.3) });
+        await _perceptions.AddOrUpdateAirQualityPerception(new() { UserId = "b", Perception = 6, Location = (60.3, 5.4) });
 
         var map = _context.Render<MapLibre>();
 
@@ -203,10 +203,9 @@ public class PageTests : IDisposable
     public async Task The_leaflet_map_shows_every_perception_as_a_point()
     {
         _context.KnownDevice();
-        var repository = new Jalraro.Shared.Repository.AirQualityPerceptionRepository(Hosts.Configuration);
-        await repository.AddOrUpdateAirQualityPerception(new() { UserId = "a", Perception = 1, Location = (59.9, 10.7) });
-        await repository.AddOrUpdateAirQualityPerception(new() { UserId = "b", Perception = 2, Location = (59.8, 10.8) });
-        await repository.AddOrUpdateAirQualityPerception(new() { UserId = "c", Perception = 5, Location = (59.7, 10.9) });
+        await _perceptions.AddOrUpdateAirQualityPerception(new() { UserId = "a", Perception = 1, Location = (59.9, 10.7) });
+        await _perceptions.AddOrUpdateAirQualityPerception(new() { UserId = "b", Perception = 2, Location = (59.8, 10.8) });
+        await _perceptions.AddOrUpdateAirQualityPerception(new() { UserId = "c", Perception = 5, Location = (59.7, 10.9) });
 
         var map = _context.Render<MapLeaflet>();
 
@@ -230,7 +229,7 @@ public class PageTests : IDisposable
         await settings.InvokeAsync(() => select.Instance.ValueChanged.InvokeAsync("Norsk"));
         Assert.Equal("Norsk", _context.Read("language"));
 
-        await new Jalraro.Shared.Repository.AnswerRepository(Hosts.Configuration).Add(new AnswerModel { UserId = deviceId, QuestionId = 1, OptionId = 1 });
+        await _answers.Add(new AnswerModel { UserId = deviceId, QuestionId = 1, OptionId = 1 });
         var community = _context.Render<SocialNetwork>();
         community.WaitForAssertion(() => Assert.Contains("Symptomer (100%)", community.Markup));
     }
