@@ -12,39 +12,20 @@ namespace Jalraro.Tests;
 public class OutsideDataTests : IDisposable
 {
     /// <summary>
-    /// Passes requests on to the stand-in, counting those for the WAQI feed.
+    /// Answers every request with the JSON it is given.
     /// </summary>
-    private class Counting() : DelegatingHandler(Hosts.StandIn.Server.CreateHandler())
+    private class Reply : HttpMessageHandler
     {
-        public int AqiRequests;
-
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            if (request.RequestUri!.AbsolutePath.StartsWith("/feed/"))
-            {
-                Interlocked.Increment(ref AqiRequests);
-            }
-            return base.SendAsync(request, cancellationToken);
-        }
-    }
-
-    private class AqiReply : HttpMessageHandler
-    {
-        public int Aqi;
+        public string Json = "";
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
-            Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK)
-            {
-                Content = new StringContent("""{"status":"ok","data":{"aqi":""" + Aqi + ""","iaqi":{},"forecast":{"daily":{}}}}""", System.Text.Encoding.UTF8, "application/json")
-            });
+            Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(Json, System.Text.Encoding.UTF8, "application/json") });
     }
 
-    private readonly Counting _standIn = new();
-    private readonly PageContext _context;
+    private readonly PageContext _context = new();
 
     public OutsideDataTests()
     {
-        _context = new PageContext(_standIn);
         _context.KnownDevice();
     }
 
@@ -53,7 +34,7 @@ public class OutsideDataTests : IDisposable
     private static string Day(int days) => DateTime.Today.AddDays(days).ToString("dd MMM");
 
     [Fact]
-    public void The_aqi_panel_shows_the_nearest_place_with_pollutants_and_forecast_and_refreshes()
+    public void The_aqi_panel_shows_the_nearest_place_with_pollutants_and_forecast()
     {
         var panel = _context.Render<_Aqi>(p => p.Add(a => a.Location, (60.3, 5.4)).Add(a => a.CityName, "Bergen"));
 
@@ -63,61 +44,93 @@ public class OutsideDataTests : IDisposable
         Assert.Equal(["PM2.5", "PM10", "NO2"], panel.FindAll("p.text-left").Select(p => p.TextContent).Where(t => t.StartsWith("PM") || t == "NO2" || t == "CO"));
         Assert.Equal([$"{Day(1)}27 (O3)", $"{Day(2)}14 (PM2.5)", $"{Day(3)}31 (PM2.5)"],
             panel.FindAll("tbody tr").Select(r => string.Concat(r.QuerySelectorAll("p").Select(p => p.TextContent))));
-        Assert.Equal(1, _standIn.AqiRequests);
-
-        panel.FindComponent<MudIconButton>().Find("button").Click();
-        panel.WaitForAssertion(() => Assert.Equal(2, _standIn.AqiRequests));
     }
 
+    /// <summary>
+    /// Rows are dated by local day and show the symbol nearest local noon, whatever the time zone.
+    /// </summary>
     [Fact]
     public void The_weather_panel_shows_the_current_weather_and_the_next_three_days()
     {
-        var panel = _context.Render<_Yr>(p => p.Add(y => y.Location, (60.3, 5.4)));
+        var reply = new Reply();
+        using var context = new PageContext(reply);
+        context.KnownDevice();
+        string[] symbols = ["rain", "heavyrain", "rain", "cloudy"];
+        var timeseries = Enumerable.Range(0, 4).SelectMany(day => new[] { 6, 12, 18 }.Select(hour => new
+        {
+            time = DateTime.Today.AddDays(day).AddHours(hour).ToUniversalTime(),
+            data = new
+            {
+                instant = new { details = new { air_temperature = day * 10 + hour / 6, wind_speed = 7.4, relative_humidity = 92, air_pressure_at_sea_level = 998 } },
+                next_12_hours = new { summary = new { symbol_code = hour == 12 ? symbols[day] : "fog" } }
+            }
+        }));
+        reply.Json = System.Text.Json.JsonSerializer.Serialize(new { properties = new { timeseries } });
+
+        var panel = context.Render<_Yr>(p => p.Add(y => y.Location, (60.3, 5.4)));
 
         panel.WaitForAssertion(() => Assert.Contains("7.4 m/s, 92 %, 998 hPa", panel.Markup));
         Assert.Contains("Current Weather", panel.Markup);
-        var rows = panel.FindAll("div.grid-cols-3").Select(r => r.TextContent).ToList();
-        Assert.Equal(3, rows.Count);
-        Assert.StartsWith(DateTime.Today.AddDays(1).ToString("ddd dd MMM"), rows[0]);
-        Assert.EndsWith("heavyrain", rows[0]);
-        Assert.EndsWith("rain", rows[1]);
-        Assert.EndsWith("cloudy", rows[2]);
+        Assert.Contains("1 °C fog", panel.Markup);
+        Assert.Equal(new[] { 1, 2, 3 }.Select(day => $"{DateTime.Today.AddDays(day):ddd dd MMM}{day * 10 + 1} / {day * 10 + 3} °C{symbols[day]}"),
+            panel.FindAll("div.grid-cols-3").Select(r => r.TextContent));
     }
 
+    /// <summary>
+    /// The refresh button fetches again wherever the panel is, and each AQI gets its band's text.
+    /// </summary>
     [Fact]
-    public void The_aqi_description_follows_the_bands()
+    public void The_refresh_button_fetches_again_and_the_description_follows_the_bands()
     {
-        var reply = new AqiReply();
+        var reply = new Reply();
         using var context = new PageContext(reply);
         context.KnownDevice();
+        string Aqi(int aqi) => """{"status":"ok","data":{"aqi":""" + aqi + ""","iaqi":{},"forecast":{"daily":{}}}}""";
+        reply.Json = Aqi(-5);
+        var panel = context.Render<_Aqi>(p => p.Add(a => a.Location, (59.9, 10.7)));
+        panel.WaitForAssertion(() => Assert.Contains(">-5<", panel.Markup));
+        Assert.Contains("satisfactory", panel.Markup);
+
         var bands = new[]
         {
-            (-5, "satisfactory"), (50, "satisfactory"), (51, "acceptable"), (101, "sensitive groups"),
-            (151, "increased for everyone"), (201, "emergency conditions"), (300, "emergency conditions"), (301, "more serious health effects")
+            (50, "satisfactory"), (51, "acceptable"), (101, "sensitive groups"), (151, "increased for everyone"),
+            (201, "emergency conditions"), (300, "emergency conditions"), (301, "more serious health effects")
         };
         foreach (var (aqi, text) in bands)
         {
-            reply.Aqi = aqi;
-            var panel = context.Render<_Aqi>(p => p.Add(a => a.Location, (59.9, 10.7)));
-            panel.WaitForAssertion(() => Assert.Contains(text, panel.Markup));
+            reply.Json = Aqi(aqi);
+            panel.FindComponent<MudIconButton>().Find("button").Click();
+            panel.WaitForAssertion(() => Assert.Contains($">{aqi}<", panel.Markup));
+            Assert.Contains(text, panel.Markup);
         }
     }
 
+    /// <summary>
+    /// In the stand-in, Oslo (42) is nearest east of longitude 7.9835 at 60° north and Bergen (17)
+    /// west of it. There 0.010° of longitude is about 556 m and 0.008° about 445 m.
+    /// </summary>
     [Fact]
     public void The_aqi_is_fetched_again_only_past_500_metres_and_not_within_ten_seconds()
     {
-        var panel = _context.Render<_Aqi>(p => p.Add(a => a.Location, (0.0, 0.0)));
-        panel.WaitForAssertion(() => Assert.Equal(1, _standIn.AqiRequests));
+        var moved = _context.Render<_Aqi>(p => p.Add(a => a.Location, (0.0, 0.0)));
+        moved.WaitForAssertion(() => Assert.Contains(">17<", moved.Markup));
+        // From (0, 0) the next place is fetched at once.
+        moved.Render(p => p.Add(a => a.Location, (60.0, 7.987)));
+        moved.WaitForAssertion(() => Assert.Contains(">42<", moved.Markup));
+        var nudged = _context.Render<_Aqi>(p => p.Add(a => a.Location, (60.0, 7.987)));
+        nudged.WaitForAssertion(() => Assert.Contains(">42<", nudged.Markup));
 
-        panel.Render(p => p.Add(a => a.Location, (59.9, 10.7)));
-        panel.WaitForAssertion(() => Assert.Equal(2, _standIn.AqiRequests));
+        // Within ten seconds no move is fetched, then or later.
+        moved.Render(p => p.Add(a => a.Location, (60.39, 5.32)));
+        Assert.Contains(">42<", moved.Markup);
 
-        panel.Render(p => p.Add(a => a.Location, (60.39, 5.32)));
         Thread.Sleep(TimeSpan.FromSeconds(10.5));
-        panel.Render(p => p.Add(a => a.Location, (59.904, 10.7)));
+        Assert.Contains(">42<", moved.Markup);
+        // Past them, 445 m across the border is not fetched and 556 m is.
+        nudged.Render(p => p.Add(a => a.Location, (60.0, 7.979)));
+        moved.Render(p => p.Add(a => a.Location, (60.0, 7.977)));
 
-        Thread.Sleep(500);
-        Assert.Equal(2, _standIn.AqiRequests);
-        Assert.Contains(">42<", panel.Markup);
+        moved.WaitForAssertion(() => Assert.Contains(">17<", moved.Markup));
+        Assert.Contains(">42<", nudged.Markup);
     }
 }

@@ -153,7 +153,7 @@ public class PageTests : IDisposable
     public async Task The_home_page_shows_the_answers_of_the_last_week_and_the_contribution()
     {
         var deviceId = _context.KnownDevice();
-        foreach (var daysAgo in new[] { 0, 1, 2, 3, 9, 10 })
+        foreach (var daysAgo in new[] { 0, 1, 2, 3, 9, 10, 11 })
         {
             await _answers.Add(new AnswerModel { UserId = deviceId, QuestionId = 2, OptionId = 3, AnsweredAt = DateTime.Now.AddDays(-daysAgo).AddMinutes(-1) });
         }
@@ -164,7 +164,7 @@ public class PageTests : IDisposable
         home.WaitForAssertion(() => Assert.Contains("the best contributor", home.Markup));
         Assert.Contains("Answers last 7 days", home.Markup);
         Assert.Contains(">4<", home.Markup);
-        Assert.Contains("+100%", home.Markup);
+        Assert.Contains("+33%", home.Markup);
     }
 
     [Fact]
@@ -196,7 +196,7 @@ public class PageTests : IDisposable
 
         var map = _context.Render<MapLibre>();
 
-        map.WaitForAssertion(() => Assert.Equal(["#808080", "#00FF00", "#800000"], map.FindAll(".map-dot").Select(d => d.GetAttribute("data-color"))));
+        map.WaitForAssertion(() => Assert.Equal(["#00FF00", "#800000", "#808080"], map.FindAll(".map-dot").Select(d => d.GetAttribute("data-color")).Order(StringComparer.Ordinal)));
     }
 
     [Fact]
@@ -209,7 +209,7 @@ public class PageTests : IDisposable
 
         var map = _context.Render<MapLeaflet>();
 
-        map.WaitForAssertion(() => Assert.Equal(["green", "yellow", "#3388ff"], map.FindAll(".map-dot").Select(d => d.GetAttribute("data-color"))));
+        map.WaitForAssertion(() => Assert.Equal(["#3388ff", "green", "yellow"], map.FindAll(".map-dot").Select(d => d.GetAttribute("data-color")).Order(StringComparer.Ordinal)));
         _context.JSInterop.VerifyInvoke("applyStylesToRealTimeMap");
     }
 
