@@ -12,20 +12,24 @@ namespace Jalraro.Tests;
 public class OutsideDataTests : IDisposable
 {
     /// <summary>
-    /// Answers every request with the JSON it is given.
+    /// Answers with the JSON it is given, else passes the request on to the stand-in.
     /// </summary>
-    private class Reply : HttpMessageHandler
+    private class Reply() : DelegatingHandler(Hosts.StandIn.Server.CreateHandler())
     {
-        public string Json = "";
+        public string? Json;
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
-            Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(Json, System.Text.Encoding.UTF8, "application/json") });
+            Json == null
+                ? base.SendAsync(request, cancellationToken)
+                : Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(Json, System.Text.Encoding.UTF8, "application/json") });
     }
 
-    private readonly PageContext _context = new();
+    private readonly Reply _reply = new();
+    private readonly PageContext _context;
 
     public OutsideDataTests()
     {
+        _context = new PageContext(_reply);
         _context.KnownDevice();
     }
 
@@ -52,9 +56,6 @@ public class OutsideDataTests : IDisposable
     [Fact]
     public void The_weather_panel_shows_the_current_weather_and_the_next_three_days()
     {
-        var reply = new Reply();
-        using var context = new PageContext(reply);
-        context.KnownDevice();
         string[] symbols = ["rain", "heavyrain", "rain", "cloudy"];
         var timeseries = Enumerable.Range(0, 4).SelectMany(day => new[] { 6, 12, 18 }.Select(hour => new
         {
@@ -65,9 +66,9 @@ public class OutsideDataTests : IDisposable
                 next_12_hours = new { summary = new { symbol_code = hour == 12 ? symbols[day] : "fog" } }
             }
         }));
-        reply.Json = System.Text.Json.JsonSerializer.Serialize(new { properties = new { timeseries } });
+        _reply.Json = System.Text.Json.JsonSerializer.Serialize(new { properties = new { timeseries } });
 
-        var panel = context.Render<_Yr>(p => p.Add(y => y.Location, (60.3, 5.4)));
+        var panel = _context.Render<_Yr>(p => p.Add(y => y.Location, (60.3, 5.4)));
 
         panel.WaitForAssertion(() => Assert.Contains("7.4 m/s, 92 %, 998 hPa", panel.Markup));
         Assert.Contains("Current Weather", panel.Markup);
@@ -82,12 +83,9 @@ public class OutsideDataTests : IDisposable
     [Fact]
     public void The_refresh_button_fetches_again_and_the_description_follows_the_bands()
     {
-        var reply = new Reply();
-        using var context = new PageContext(reply);
-        context.KnownDevice();
         string Aqi(int aqi) => """{"status":"ok","data":{"aqi":""" + aqi + ""","iaqi":{},"forecast":{"daily":{}}}}""";
-        reply.Json = Aqi(-5);
-        var panel = context.Render<_Aqi>(p => p.Add(a => a.Location, (59.9, 10.7)));
+        _reply.Json = Aqi(-5);
+        var panel = _context.Render<_Aqi>(p => p.Add(a => a.Location, (59.9, 10.7)));
         panel.WaitForAssertion(() => Assert.Contains(">-5<", panel.Markup));
         Assert.Contains("satisfactory", panel.Markup);
 
@@ -98,7 +96,7 @@ public class OutsideDataTests : IDisposable
         };
         foreach (var (aqi, text) in bands)
         {
-            reply.Json = Aqi(aqi);
+            _reply.Json = Aqi(aqi);
             panel.FindComponent<MudIconButton>().Find("button").Click();
             panel.WaitForAssertion(() => Assert.Contains($">{aqi}<", panel.Markup));
             Assert.Contains(text, panel.Markup);
