@@ -30,48 +30,40 @@ public class _Yr : ComponentBase
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "m-2 bg-gray-100 rounded-lg p-4 max-w-screen-sm");
-        builder.OpenComponent<MudText>(2);
-        builder.AddComponentParameter(3, "Typo", Typo.subtitle2);
-        builder.AddAttribute(4, "ChildContent", (RenderFragment)(title => title.AddContent(5, Localizer["CurrentWeatherTitle"].Value)));
-        builder.CloseComponent();
+        AddText(builder, 2, Typo.subtitle2, Localizer["CurrentWeatherTitle"].Value);
         if (current != null)
         {
-            builder.OpenComponent<MudText>(6);
-            builder.AddComponentParameter(7, "Typo", Typo.h6);
-            builder.AddAttribute(8, "ChildContent", (RenderFragment)(text =>
-                text.AddContent(9, $"{current.air_temperature:0.#} °C {currentSymbol}")));
-            builder.CloseComponent();
-            builder.OpenComponent<MudText>(10);
-            builder.AddComponentParameter(11, "Typo", Typo.body2);
-            builder.AddAttribute(12, "ChildContent", (RenderFragment)(text =>
-                text.AddContent(13, $"{current.wind_speed:0.#} m/s, {current.relative_humidity:0} %, {current.air_pressure_at_sea_level:0} hPa")));
-            builder.CloseComponent();
+            AddText(builder, 3, Typo.h6, $"{current.air_temperature:0.#} °C {currentSymbol}");
+            AddText(builder, 4, Typo.body2, $"{current.wind_speed:0.#} m/s, {current.relative_humidity:0} %, {current.air_pressure_at_sea_level:0} hPa");
         }
-
-        builder.OpenComponent<MudText>(14);
-        builder.AddComponentParameter(15, "Typo", Typo.subtitle2);
-        builder.AddComponentParameter(16, "Class", "mt-4");
-        builder.AddAttribute(17, "ChildContent", (RenderFragment)(title => title.AddContent(18, Localizer["NextThreeDaysTitle"].Value)));
-        builder.CloseComponent();
+        AddText(builder, 5, Typo.subtitle2, Localizer["NextThreeDaysTitle"].Value, "mt-4");
         foreach (var day in nextDays)
         {
-            builder.OpenElement(19, "div");
-            builder.AddAttribute(20, "class", "grid grid-cols-3");
-            builder.OpenComponent<MudText>(21);
-            builder.AddComponentParameter(22, "Typo", Typo.body2);
-            builder.AddAttribute(23, "ChildContent", (RenderFragment)(text => text.AddContent(24, day.Date.ToString("ddd dd MMM", CultureInfo.CurrentCulture))));
-            builder.CloseComponent();
-            builder.OpenComponent<MudText>(25);
-            builder.AddComponentParameter(26, "Typo", Typo.body2);
-            builder.AddAttribute(27, "ChildContent", (RenderFragment)(text => text.AddContent(28, $"{day.MinTemperature:0.#} / {day.MaxTemperature:0.#} °C")));
-            builder.CloseComponent();
-            builder.OpenComponent<MudText>(29);
-            builder.AddComponentParameter(30, "Typo", Typo.body2);
-            builder.AddAttribute(31, "ChildContent", (RenderFragment)(text => text.AddContent(32, day.WeatherIcon)));
-            builder.CloseComponent();
+            builder.OpenElement(6, "div");
+            builder.AddAttribute(7, "class", "grid grid-cols-3");
+            AddText(builder, 8, Typo.body2, day.Date.ToString("ddd dd MMM", CultureInfo.CurrentCulture));
+            AddText(builder, 9, Typo.body2, $"{day.MinTemperature:0.#} / {day.MaxTemperature:0.#} °C");
+            AddText(builder, 10, Typo.body2, day.WeatherIcon);
             builder.CloseElement();
         }
         builder.CloseElement();
+    }
+
+    /// <summary>
+    /// The region scopes the text's numbers, so each call needs only its own sequence.
+    /// </summary>
+    private static void AddText(RenderTreeBuilder builder, int sequence, Typo typo, string? text, string? cssClass = null)
+    {
+        builder.OpenRegion(sequence);
+        builder.OpenComponent<MudText>(0);
+        builder.AddComponentParameter(1, "Typo", typo);
+        if (cssClass != null)
+        {
+            builder.AddComponentParameter(2, "Class", cssClass);
+        }
+        builder.AddAttribute(3, "ChildContent", (RenderFragment)(content => content.AddContent(4, text)));
+        builder.CloseComponent();
+        builder.CloseRegion();
     }
 
     /// <summary>
