@@ -263,7 +263,7 @@ public class _Survey : ComponentBase
 
     }
 
-    private async Task LoadRandomQuestion()
+    private async Task LoadRandomQuestion(bool askAgain = true)
     {
         try
         {
@@ -283,11 +283,11 @@ public class _Survey : ComponentBase
             if (response.Success && response.Data != null)
             {
                 Survey = response.Data;
-                // If the server returns the question just shown, it is asked again until a
-                // different id comes back.
-                if (_SurveyId == Survey.Id)
+                // If the server returns the question just shown, it is asked once more; when that
+                // brings the same id back, for example the only one left today, it is shown again.
+                if (_SurveyId == Survey.Id && askAgain)
                 {
-                    await LoadRandomQuestion();
+                    await LoadRandomQuestion(false);
                     return;
                 }
                 else

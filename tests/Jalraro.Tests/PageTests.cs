@@ -134,6 +134,26 @@ public class PageTests : IDisposable
         Assert.Equal(answered.Count, saved);
     }
 
+    /// <summary>
+    /// Submitting with nothing ticked saves nothing, so the same question is the only one left.
+    /// </summary>
+    [Fact]
+    public async Task The_last_question_left_is_shown_again_when_nothing_was_ticked()
+    {
+        var deviceId = _context.KnownDevice();
+        foreach (var questionId in new[] { 1, 2, 4, 5, 6 })
+        {
+            await _answers.Add(new AnswerModel { UserId = deviceId, QuestionId = questionId, OptionId = 1, AnsweredAt = DateTime.Now.AddMinutes(-1) });
+        }
+        var survey = _context.Render<_Survey>();
+        survey.WaitForAssertion(() => Assert.Equal(3, survey.FindAll("input[type=checkbox]").Count));
+
+        survey.WaitForAssertion(() => survey.FindAll("button").Last().Click());
+
+        survey.WaitForAssertion(() => Assert.Equal(3, survey.FindAll("input[type=checkbox]").Count));
+        Assert.Contains("What did you do today", survey.Markup);
+    }
+
     [Fact]
     public void A_perception_is_saved_and_shown_as_chosen_on_the_next_visit()
     {
