@@ -30,7 +30,7 @@ namespace Jalraro.Shared.Helpers
             <= 150 => "text-orange-500",
             <= 200 => "text-red-500",
             <= 300 => "text-purple-500",
-            _ => "color:maroon"
+            _ => "text-maroon-500"
         };
 
         public static string GetAqiBackgroundColor(int aqi) => aqi switch

@@ -78,7 +78,8 @@ public class OutsideDataTests : IDisposable
     }
 
     /// <summary>
-    /// The refresh button fetches again wherever the panel is, and each AQI gets its band's text.
+    /// The refresh button fetches again wherever the panel is, and each AQI gets its band's text;
+    /// the hazardous one is coloured by a class.
     /// </summary>
     [Fact]
     public void The_refresh_button_fetches_again_and_the_description_follows_the_bands()
@@ -101,6 +102,7 @@ public class OutsideDataTests : IDisposable
             panel.WaitForAssertion(() => Assert.Contains($">{aqi}<", panel.Markup));
             Assert.Contains(text, panel.Markup);
         }
+        Assert.Contains("text-maroon-500", panel.Find("h6").ClassList);
     }
 
     /// <summary>
