@@ -155,8 +155,9 @@ namespace Jalraro.Shared.Repository
             {
 
                 string tableName = GetTableName();
-                string columns = GetColumns(true);
-                string values = GetPropertyNames(true);
+                // The key is written too, so a row whose key already exists conflicts and is updated.
+                string columns = GetColumns();
+                string values = GetPropertyNames();
                 string keyName = GetKeyColumnName();
                 string keyProperty = GetKeyPropertyName();
                 StringBuilder sb = new StringBuilder();

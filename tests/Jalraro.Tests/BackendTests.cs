@@ -162,6 +162,10 @@ public class BackendTests : IDisposable
 
         Assert.True(await answers.Upsert(new AnswerModel { UserId = "jay", QuestionId = 2, OptionId = 3 }));
         Assert.Equal(2, (await answers.GetAll()).Count());
+        saved.FreeText = "upserted";
+        Assert.True(await answers.Upsert(saved));
+        Assert.Equal("upserted", (await answers.GetById(saved.Id)).FreeText);
+        Assert.Equal(2, (await answers.GetAll()).Count());
 
         Assert.True(await answers.Delete(saved));
         Assert.Null(await answers.GetById(saved.Id));
