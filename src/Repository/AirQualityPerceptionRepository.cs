@@ -63,16 +63,17 @@ public class AirQualityPerceptionRepository(ConfigurationModel configuration) : 
                    ST_X(location) AS Longitude, ST_Y(location) AS Latitude, insert_time AS InsertTime
             FROM air_quality_perception";
 
-		var perceptions = await _connection.QueryAsync<AirQualityPerceptionModel, double, double, AirQualityPerceptionModel>(
+		var perceptions = await _connection.QueryAsync<AirQualityPerceptionModel, double, double, DateTime, AirQualityPerceptionModel>(
 			query,
-			(model, lon, lat) =>
+			(model, lon, lat, insertTime) =>
 			{
 				// Location is a (lat, lon) tuple with latitude first, while the query yields ST_X
 				// as longitude before ST_Y.
 				model.Location = (lat, lon);
+				model.InsertTime = insertTime;
 				return model;
 			},
-			splitOn: "Longitude,Latitude"
+			splitOn: "Longitude,Latitude,InsertTime"
 		);
 
 		return perceptions;
@@ -84,14 +85,15 @@ public class AirQualityPerceptionRepository(ConfigurationModel configuration) : 
                ST_X(location) AS Longitude, ST_Y(location) AS Latitude, insert_time AS InsertTime
         FROM air_quality_perception";
 
-		var perceptions = await _connection.QueryAsync<AirQualityPerceptionModel, double, double, AirQualityPerceptionModel>(
+		var perceptions = await _connection.QueryAsync<AirQualityPerceptionModel, double, double, DateTime, AirQualityPerceptionModel>(
 			query,
-			(model, lon, lat) =>
+			(model, lon, lat, insertTime) =>
 			{
 				model.Location = (lat, lon);
+				model.InsertTime = insertTime;
 				return model;
 			},
-			splitOn: "Longitude,Latitude"
+			splitOn: "Longitude,Latitude,InsertTime"
 		);
 
 		// GeoJSON orders coordinates longitude first, the reverse of Location.
@@ -132,15 +134,16 @@ public class AirQualityPerceptionRepository(ConfigurationModel configuration) : 
                 AND EXTRACT(EPOCH FROM (now() - insert_time)) < 3600
                 LIMIT 1";
 
-		var result = await _connection.QueryAsync<AirQualityPerceptionModel, double, double, AirQualityPerceptionModel>(
+		var result = await _connection.QueryAsync<AirQualityPerceptionModel, double, double, DateTime, AirQualityPerceptionModel>(
 			query,
-			(model, lon, lat) =>
+			(model, lon, lat, insertTime) =>
 			{
 				model.Location = (lat, lon);
+				model.InsertTime = insertTime;
 				return model;
 			},
 			new { UserId = userId, Latitude = latitude, Longitude = longitude },
-			splitOn: "Longitude,Latitude"
+			splitOn: "Longitude,Latitude,InsertTime"
 		);
 		// Null when the user has no entry nearby within the last hour.
 		return result.FirstOrDefault();

@@ -92,17 +92,22 @@ public class BackendTests : IDisposable
         perception.Location = (59.92, 10.76);
         Assert.True((await _api.AddOrUpdateAirQualityPerception(perception)).Data);
 
+        // insert_time is the database's now(), which may be in another time zone than this process.
+        void Recent(DateTime insertTime) => Assert.InRange(insertTime, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1));
         var current = (await _api.GetCurrentAirQualityPerception("erin", 59.92, 10.76)).Data!;
         Assert.Equal(5, current.Perception);
         Assert.Equal((59.92, 10.76), current.Location);
+        Recent(current.InsertTime);
 
         var all = (await _api.GetAllAirQualityPerceptions()).Data!;
         Assert.Equal((59.92, 10.76), Assert.Single(all).Location);
+        Recent(all.Single().InsertTime);
 
         var geoJson = System.Text.Json.JsonDocument.Parse((await _api.GetAllAirQualityPerceptionsGeoJson()).Data!).RootElement;
         var feature = Assert.Single(geoJson.GetProperty("features").EnumerateArray());
         Assert.Equal(10.76, feature.GetProperty("geometry").GetProperty("coordinates")[0].GetDouble());
         Assert.Equal(5, feature.GetProperty("properties").GetProperty("perception").GetInt32());
+        Recent(feature.GetProperty("properties").GetProperty("insert_time").GetDateTime());
 
         Assert.Null((await _api.GetCurrentAirQualityPerception("frank", 59.92, 10.76)).Data);
     }
