@@ -117,7 +117,8 @@ namespace Jalraro.Shared.Repository
             catch (Exception)
             {
             }
-            return result.FirstOrDefault()!;
+            // Null, like GetAll, when the query throws.
+            return result?.FirstOrDefault()!;
         }
         public async Task<bool> Update(T entity)
         {
