@@ -77,7 +77,7 @@ public class ApiBase
 
         try
         {
-            var result = await _http.GetFromJsonAsync<ServiceResponse<T>>(url);
+            var result = await _http.GetFromJsonAsync<ServiceResponse<T>>(url, _jsonOptions);
 
             if (result == null)
             {
