@@ -285,10 +285,11 @@ public class _Aqi : ComponentBase
         if (shouldFetchAqiData)
         {
             await FetchAqiData();
-            // Only updated after a fetch, so distance is measured from where data was last fetched
-            // and small moves add up until they pass 500 metres. Null when the fetch used the
-            // default coordinates.
-            _previousLocation = Location; // Update previous location
+            // Only updated after a successful fetch, which stamps a new timestamp, so distance is
+            // measured from where data was last fetched and small moves add up until they pass 500
+            // metres. Null when the fetch used the default coordinates.
+            if (await LocalStorageService.GetLastAqiApiCallTimestampAsync() != lastApiCallTimestamp)
+                _previousLocation = Location; // Update previous location
         }
     }
 
