@@ -98,8 +98,8 @@ namespace Jalraro.Shared.Pages
 
             location = coordinates;
 
-            // Re-renders so the saved position can be applied before the GPS lookup finishes. A
-            // null from storage leaves location null.
+            // Re-renders so the saved position can be applied before the GPS lookup finishes. With
+            // nothing saved, storage gives (0, 0).
             StateHasChanged();
 
             try
