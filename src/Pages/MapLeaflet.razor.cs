@@ -86,13 +86,12 @@ namespace Jalraro.Shared.Pages
                     var points = new List<LeafletForBlazor.RealTimeMap.StreamPoint>();
                     foreach (var item in items)
                     {
-                        // Location is (latitude, longitude) as Item1 and Item2. The type is the
-                        // perception's string form, which the Appearance filters below match. Each
-                        // point gets a new guid.
+                        // The type is the perception's string form, which the Appearance filters
+                        // below match. Each point gets a new guid.
                         points.Add(new LeafletForBlazor.RealTimeMap.StreamPoint
                         {
-                            latitude = item.Location.Item1,
-                            longitude = item.Location.Item2,
+                            latitude = item.Location.Latitude,
+                            longitude = item.Location.Longitude,
                             timestamp = item.InsertTime,
                             value = item,
                             type = item.Perception.ToString(),
@@ -131,7 +130,7 @@ namespace Jalraro.Shared.Pages
 
             try
             {
-                var newLocation = await  LocationService!.GetLocationAsync();
+                var newLocation = await  LocationService.GetLocationAsync();
                 // Exactly (0, 0) counts as no fix, so the cached location is kept. For example,
                 // (0, 10.5) is accepted.
                 if ( newLocation.latitude != 0 || newLocation.longitude != 0 )  
