@@ -73,8 +73,7 @@ public partial class Home : ComponentBase
             Navigation.NavigateTo("/firstsettings", false, false);
         }
 
-        var result = await LocalStorageService.IsFirstTimeSurveyAsync();
-        isFirstTimeSurvey = result;
+        isFirstTimeSurvey = await LocalStorageService.IsFirstTimeSurveyAsync();
 
         if (firstRender)
         {
@@ -152,8 +151,7 @@ public partial class Home : ComponentBase
     private async Task GetLocation()
     {
         // Stored coordinates are shown first, so the page has a position before GPS answers.
-        var rl = await LocalStorageService.GetCoordinatesLocationAsync();
-        location = rl;
+        location = await LocalStorageService.GetCoordinatesLocationAsync();
          
         StateHasChanged();
         
@@ -161,10 +159,9 @@ public partial class Home : ComponentBase
         try
         {
             var response = await LocationService.GetLocationAsync();
-            rl = response;
 
             // (0, 0) counts as no fix, so the stored location is kept.
-            if (rl.Latitude != 0 || rl.Longitude != 0)
+            if (response.latitude != 0 || response.longitude != 0)
             {
                 location = response;
                 _IsGps = true;
