@@ -65,7 +65,7 @@ namespace Jalraro.Shared.Pages
             builder.CloseElement();
 
             builder.OpenComponent<Map>(10);
-            builder.AddComponentParameter(11, "OnLoad", EventCallback.Factory.Create<EventArgs>(this, new Func<EventArgs, Task>(HandleMapLoad)));
+            builder.AddComponentParameter(11, "OnLoad", EventCallback.Factory.Create<EventArgs>(this, HandleMapLoad));
             builder.AddComponentParameter(12, "Options", _mapOptions);
             builder.AddComponentParameter(13, "Height", "calc(100svh - 140px)");
             // Replaces the placeholder Map instance with the rendered component, so calls on _map
@@ -94,9 +94,7 @@ namespace Jalraro.Shared.Pages
 
         private async Task GetLocation()
         {
-            var coordinates = await LocalStorageService.GetCoordinatesLocationAsync();
-
-            location = coordinates;
+            location = await LocalStorageService.GetCoordinatesLocationAsync();
 
             // Re-renders so the saved position can be applied before the GPS lookup finishes. With
             // nothing saved, storage gives (0, 0).
@@ -104,15 +102,13 @@ namespace Jalraro.Shared.Pages
 
             try
             {
-                var gcoordinates = await LocationService.GetLocationAsync();
-
-                coordinates = gcoordinates;
+                var gpsCoordinates = await LocationService.GetLocationAsync();
 
                 // A reading of exactly (0, 0) counts as no GPS fix, so the saved position stays in
                 // use.
-                if (coordinates.Latitude != 0d || coordinates.Longitude != 0d)
+                if (gpsCoordinates.latitude != 0d || gpsCoordinates.longitude != 0d)
                 {
-                    location = gcoordinates;
+                    location = gpsCoordinates;
                     _IsGps = true;
                     StateHasChanged();
                 }
@@ -198,8 +194,8 @@ namespace Jalraro.Shared.Pages
 
             if (response.Success)
             {
-                var geoJsonData = System.Text.Json.JsonSerializer.Deserialize<object>(response.Data,
-                    new System.Text.Json.JsonSerializerOptions { PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.CamelCase });
+                var geoJsonData = JsonSerializer.Deserialize<object>(response.Data,
+                    new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.CamelCase });
 
                 await _map.AddSource("perceptions", new GeoJSONSource { Data = geoJsonData });
 
