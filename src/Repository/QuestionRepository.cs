@@ -251,10 +251,10 @@ namespace Jalraro.Shared.Repository
             if (property != null)
             {
                 // Access the property dynamically
-                string localizedCategory = property.GetValue(question) as string;
-                if (!string.IsNullOrEmpty(localizedCategory))
+                string localizedQuestion = property.GetValue(question) as string;
+                if (!string.IsNullOrEmpty(localizedQuestion))
                 {
-                    question.Question = localizedCategory;
+                    question.Question = localizedQuestion;
                 }
             }
             foreach (var option in question.Options)
