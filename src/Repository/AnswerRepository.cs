@@ -62,10 +62,10 @@ public class AnswerRepository(ConfigurationModel configuration) : GenericReposit
     /// </summary>
     public async Task<int> YourContributionInPercentOfTotal(string userId)
     {
-        double maxPercentile;
+        double percentRank;
         try
         {
-            maxPercentile = await _connection.QuerySingleAsync<double>(@"
+            percentRank = await _connection.QuerySingleAsync<double>(@"
         WITH answer_counts AS (
             SELECT userid, COUNT(*) AS count
             FROM answer
@@ -91,13 +91,13 @@ public class AnswerRepository(ConfigurationModel configuration) : GenericReposit
         }
         // The top user gets 1000, a value outside 0–100 that callers can tell apart from a
         // percentage.
-        if (maxPercentile is 1)
+        if (percentRank is 1)
         {
             return 1000;
         }
         // A lone user ranks 0 and gets 100. Tied users share the lowest rank of their tie, so tied
         // leaders never reach 1000.
-        return (int)Math.Round(100 * (1 - maxPercentile));
+        return (int)Math.Round(100 * (1 - percentRank));
     }
 
 	/// <summary>
