@@ -12,9 +12,9 @@ namespace Jalraro.Shared.Api
             foreach (var prop in parameters.GetType().GetProperties())
             {
                 var value = prop.GetValue(parameters);
-                if(value is DateTime)
+                if(value is DateTime dateTime)
                 {
-                    value = ((DateTime)value).ToString("yyyy-MM-ddTHH:mm:ss.fffZ"); 
+                    value = dateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"); 
                 }
                 urlTemplate = urlTemplate.Replace("{" + prop.Name + "}", value?.ToString());
             }

@@ -91,6 +91,6 @@ public class Welcome : ComponentBase
         await LocalStorageService.SetTermsAcceptedAsync();
         // forceLoad does a full page load instead of client-side routing, so the root page starts
         // fresh after acceptance.
-        Navigation.NavigateTo($"/", true);
+        Navigation.NavigateTo("/", true);
     }
 }
