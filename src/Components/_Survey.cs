@@ -19,7 +19,7 @@ public class _Survey : ComponentBase
     /// Ids of the ticked multiple-choice options, in click order.
     /// </summary>
     private List<int> selectedOptions = new List<int>();
-    private List<int> inputTypes = new List<int>();
+    private List<Models.Enums.InputTypeEnum> inputTypes = new List<Models.Enums.InputTypeEnum>();
     /// <summary>
     /// One entry per rating given on the current question; compared with the option count to decide
     /// when to move on.
@@ -133,7 +133,7 @@ public class _Survey : ComponentBase
                     case Models.Enums.InputTypeEnum.YesNo:
                         // This list is read only for MultipleChoice, which decides whether one
                         // shared submit button is added after all the checkboxes.
-                        inputTypes.Add((int)Models.Enums.InputTypeEnum.YesNo);
+                        inputTypes.Add(Models.Enums.InputTypeEnum.YesNo);
                         builder.OpenComponent<MudButton>(55);
                         builder.AddComponentParameter(56, "FullWidth", true);
                         builder.AddComponentParameter(57, "Variant", Variant.Filled);
@@ -145,7 +145,7 @@ public class _Survey : ComponentBase
                         builder.CloseComponent();
                         break;
                     case Models.Enums.InputTypeEnum.Scale1to5:
-                        inputTypes.Add((int)Models.Enums.InputTypeEnum.Scale1to5);
+                        inputTypes.Add(Models.Enums.InputTypeEnum.Scale1to5);
                         builder.OpenComponent<MudButton>(63);
                         builder.AddComponentParameter(64, "FullWidth", true);
                         builder.AddComponentParameter(65, "Variant", Variant.Filled);
@@ -156,7 +156,7 @@ public class _Survey : ComponentBase
                         builder.CloseComponent();
                         break;
                     case Models.Enums.InputTypeEnum.MultipleChoice:
-                        inputTypes.Add((int)Models.Enums.InputTypeEnum.MultipleChoice);
+                        inputTypes.Add(Models.Enums.InputTypeEnum.MultipleChoice);
                         builder.OpenComponent<MudCheckBox<bool>>(71);
                         builder.AddComponentParameter(72, "Row", "true");
                         // Checked state comes from selectedOptions, so ticks survive re-renders
@@ -169,7 +169,7 @@ public class _Survey : ComponentBase
                         builder.CloseComponent();
                         break;
                     case Models.Enums.InputTypeEnum.RatingScale:
-                        inputTypes.Add((int)Models.Enums.InputTypeEnum.RatingScale);
+                        inputTypes.Add(Models.Enums.InputTypeEnum.RatingScale);
                         builder.OpenComponent<MudText>(78);
                         builder.AddComponentParameter(79, "Typo", Typo.subtitle1);
                         builder.AddComponentParameter(80, "Class", "ml-2");
@@ -187,7 +187,7 @@ public class _Survey : ComponentBase
                         builder.CloseComponent();
                         break;
                     case Models.Enums.InputTypeEnum.FrequencyRating:
-                        inputTypes.Add((int)Models.Enums.InputTypeEnum.FrequencyRating);
+                        inputTypes.Add(Models.Enums.InputTypeEnum.FrequencyRating);
                         builder.OpenComponent<MudButton>(91);
                         builder.AddComponentParameter(92, "FullWidth", true);
                         builder.AddComponentParameter(93, "Variant", Variant.Filled);
@@ -198,7 +198,7 @@ public class _Survey : ComponentBase
                         builder.CloseComponent();
                         break;
                     case Models.Enums.InputTypeEnum.OpenText:
-                        inputTypes.Add((int)Models.Enums.InputTypeEnum.OpenText);
+                        inputTypes.Add(Models.Enums.InputTypeEnum.OpenText);
                         builder.OpenComponent<MudTextField<string>>(99);
                         builder.AddComponentParameter(100, "Label", option.value.Value);
                         builder.AddComponentParameter(101, "Variant", Variant.Filled);
@@ -220,7 +220,7 @@ public class _Survey : ComponentBase
                         break;
                 }
             }
-            if (inputTypes.IndexOf((int)Models.Enums.InputTypeEnum.MultipleChoice) > -1)
+            if (inputTypes.IndexOf(Models.Enums.InputTypeEnum.MultipleChoice) > -1)
             {
                 builder.OpenComponent<MudButton>(114);
                 builder.AddComponentParameter(115, "FullWidth", true);
